@@ -22,7 +22,7 @@ while (true)
     {
         if (context.Request.HttpMethod == "GET" && path == "/api/tags")
         {
-            Reply(context, 200, new { models = models.Select(name => new { name, model = name }) });
+            Reply(context, 200, new { models = models.Select(name => new { name }) });
         }
         else if (context.Request.HttpMethod == "POST" && path == "/api/generate")
         {
@@ -33,7 +33,7 @@ while (true)
             if (!models.Contains(model))
                 Reply(context, 404, new { error = $"model '{model}' not found" });
             else
-                Reply(context, 200, new { model, created_at = DateTime.UtcNow.ToString("o"), response = JsonSerializer.Serialize(new { keywords = Keywords(prompt) }), done = true });
+                Reply(context, 200, new { model, response = JsonSerializer.Serialize(new { keywords = Keywords(prompt) }), done = true });
         }
         else
         {
