@@ -93,7 +93,8 @@ public partial class WorkflowGuideWindow : Window
 
     private void GoToStep_Click(object sender, RoutedEventArgs e)
     {
-        SelectedDestination = StepsList.SelectedIndex;
+        // The same clamp as Render, so a deselected list confirms the step 1 it shows, not -1.
+        SelectedDestination = Math.Clamp(StepsList.SelectedIndex, 0, _titles.Length - 1);
         // Setting DialogResult closes the window and makes ShowDialog return true. It is only
         // valid when the window was opened with ShowDialog.
         DialogResult = true;
