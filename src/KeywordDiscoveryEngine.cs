@@ -19,7 +19,7 @@ public static class KeywordDiscoveryEngine
         if (topic.Length < 3) throw new ArgumentException("Describe una temática con al menos 3 caracteres.");
         // Out-of-range requests are clamped to 10..200 rather than rejected.
         int max = Math.Clamp(settings.Maximum, 10, 200);
-        string location = Normalize(settings.Location), audience = Normalize(settings.Audience), kind = (settings.Objective ?? "Equilibrado").ToLowerInvariant();
+        string location = Normalize(settings.Location), audience = Normalize(settings.Audience), objective = (settings.Objective ?? "Equilibrado").ToLowerInvariant();
         // Additional topics may be separated by commas, semicolons or line breaks. Only entries of
         // 3 to 60 characters count, case-insensitive duplicates are removed, and at most 12 are
         // kept.
@@ -37,7 +37,7 @@ public static class KeywordDiscoveryEngine
             // The 12-point boost applies only when the lowercased objective exactly equals one of
             // these four words and the intent matches. Any other objective, including the default,
             // leaves scores unboosted.
-            int boost = ((kind, intent) switch { ("ventas", "Compra") => 12, ("clientes", "Servicio") => 12, ("seo", "Información") => 12, ("dominios", "Principal") => 12, _ => 0 });
+            int boost = (objective, intent) switch { ("ventas", "Compra") => 12, ("clientes", "Servicio") => 12, ("seo", "Información") => 12, ("dominios", "Principal") => 12, _ => 0 };
             all[key] = new Suggestion { Keyword = phrase, Intent = intent, Reason = reason, Affinity = Math.Clamp(baseScore + boost, 0, 100), Origin = origin };
         }
         var themes = new[] { topic }.Concat(additional).ToArray();
@@ -46,45 +46,45 @@ public static class KeywordDiscoveryEngine
             // Phrases built from the main topic get 10 extra points so they outrank the same
             // pattern on an additional topic. For example, "precio de" scores 84 for the topic and
             // 74 for an additional one.
-            int end = t == topic ? 10 : 0;
-            add(t, "Principal", "Coincide con la temática proporcionada; no implica volumen de búsquedas.", 85 + end);
-            add(t + " online", "Compra", "Modificador de búsqueda online; revisar si encaja en el negocio.", 68 + end);
-            add("precio de " + t, "Compra", "Posible interés por conocer precios.", 74 + end);
-            add("comprar " + t, "Compra", "Consulta comercial orientativa; útil si se venden productos.", 70 + end);
-            add("ofertas de " + t, "Compra", "Consulta relacionada con ofertas o promociones.", 61 + end);
-            add(t + " para empresas", "Servicio", "Variante para público corporativo.", 68 + end);
-            add("servicios de " + t, "Servicio", "Posible búsqueda de proveedores o profesionales.", 72 + end);
-            add("contratar " + t, "Servicio", "Búsqueda con posible intención de contratación.", 76 + end);
-            add("especialistas en " + t, "Servicio", "Búsqueda de profesionales especializados.", 68 + end);
-            add("consultoría de " + t, "Servicio", "Variante de servicio profesional, según el sector.", 62 + end);
-            add("mejores " + t, "Comparación", "Consulta comparativa; no es un ranking real.", 70 + end);
-            add(t + " opiniones", "Comparación", "Variación orientada a valoraciones y experiencias.", 66 + end);
-            add("alternativas de " + t, "Comparación", "Búsqueda de opciones, soluciones o proveedores alternativos.", 63 + end);
-            add("tipos de " + t, "Información", "Búsqueda informativa para clasificar alternativas.", 66 + end);
-            add("guía de " + t, "Información", "Tema potencial para una guía introductoria.", 70 + end);
-            add("ventajas de " + t, "Información", "Interés por beneficios o características.", 65 + end);
-            add(t + " para principiantes", "Información", "Búsqueda dirigida a usuarios que se inician.", 58 + end);
+            int topicBonus = t == topic ? 10 : 0;
+            add(t, "Principal", "Coincide con la temática proporcionada; no implica volumen de búsquedas.", 85 + topicBonus);
+            add(t + " online", "Compra", "Modificador de búsqueda online; revisar si encaja en el negocio.", 68 + topicBonus);
+            add("precio de " + t, "Compra", "Posible interés por conocer precios.", 74 + topicBonus);
+            add("comprar " + t, "Compra", "Consulta comercial orientativa; útil si se venden productos.", 70 + topicBonus);
+            add("ofertas de " + t, "Compra", "Consulta relacionada con ofertas o promociones.", 61 + topicBonus);
+            add(t + " para empresas", "Servicio", "Variante para público corporativo.", 68 + topicBonus);
+            add("servicios de " + t, "Servicio", "Posible búsqueda de proveedores o profesionales.", 72 + topicBonus);
+            add("contratar " + t, "Servicio", "Búsqueda con posible intención de contratación.", 76 + topicBonus);
+            add("especialistas en " + t, "Servicio", "Búsqueda de profesionales especializados.", 68 + topicBonus);
+            add("consultoría de " + t, "Servicio", "Variante de servicio profesional, según el sector.", 62 + topicBonus);
+            add("mejores " + t, "Comparación", "Consulta comparativa; no es un ranking real.", 70 + topicBonus);
+            add(t + " opiniones", "Comparación", "Variación orientada a valoraciones y experiencias.", 66 + topicBonus);
+            add("alternativas de " + t, "Comparación", "Búsqueda de opciones, soluciones o proveedores alternativos.", 63 + topicBonus);
+            add("tipos de " + t, "Información", "Búsqueda informativa para clasificar alternativas.", 66 + topicBonus);
+            add("guía de " + t, "Información", "Tema potencial para una guía introductoria.", 70 + topicBonus);
+            add("ventajas de " + t, "Información", "Interés por beneficios o características.", 65 + topicBonus);
+            add(t + " para principiantes", "Información", "Búsqueda dirigida a usuarios que se inician.", 58 + topicBonus);
             if (settings.IncludeQuestions)
             {
-                add("qué es " + t, "Información", "Pregunta introductoria habitual; demanda no contrastada.", 68 + end);
-                add("cómo elegir " + t, "Información", "Pregunta de evaluación y selección.", 73 + end);
-                add("cómo funciona " + t, "Información", "Pregunta sobre funcionamiento.", 65 + end);
-                add("cuánto cuesta " + t, "Compra", "Pregunta de precio; datos económicos no disponibles.", 75 + end);
-                add("dónde encontrar " + t, "Compra", "Pregunta de localización de productos o servicios.", 62 + end);
+                add("qué es " + t, "Información", "Pregunta introductoria habitual; demanda no contrastada.", 68 + topicBonus);
+                add("cómo elegir " + t, "Información", "Pregunta de evaluación y selección.", 73 + topicBonus);
+                add("cómo funciona " + t, "Información", "Pregunta sobre funcionamiento.", 65 + topicBonus);
+                add("cuánto cuesta " + t, "Compra", "Pregunta de precio; datos económicos no disponibles.", 75 + topicBonus);
+                add("dónde encontrar " + t, "Compra", "Pregunta de localización de productos o servicios.", 62 + topicBonus);
             }
             if (audience.Length > 1)
             {
-                add(t + " para " + audience, "Servicio", "Audiencia definida por el usuario.", 80 + end);
-                add("mejores " + t + " para " + audience, "Comparación", "Comparación dentro del público indicado.", 72 + end);
-                add(t + " adaptado a " + audience, "Servicio", "Variante dirigida al público indicado.", 68 + end);
+                add(t + " para " + audience, "Servicio", "Audiencia definida por el usuario.", 80 + topicBonus);
+                add("mejores " + t + " para " + audience, "Comparación", "Comparación dentro del público indicado.", 72 + topicBonus);
+                add(t + " adaptado a " + audience, "Servicio", "Variante dirigida al público indicado.", 68 + topicBonus);
             }
             // Geo patterns need both the flag and a location of at least two characters.
             if (settings.IncludeGeo && location.Length > 1)
             {
-                add(t + " en " + location, "Local", "Referencia al mercado o ubicación introducidos.", 82 + end);
-                add("empresas de " + t + " en " + location, "Local", "Posible búsqueda de empresas locales.", 74 + end);
-                add("servicios de " + t + " en " + location, "Local", "Búsqueda geográfica de servicios.", 76 + end);
-                add("comprar " + t + " en " + location, "Local", "Combinación geográfica y de compra.", 70 + end);
+                add(t + " en " + location, "Local", "Referencia al mercado o ubicación introducidos.", 82 + topicBonus);
+                add("empresas de " + t + " en " + location, "Local", "Posible búsqueda de empresas locales.", 74 + topicBonus);
+                add("servicios de " + t + " en " + location, "Local", "Búsqueda geográfica de servicios.", 76 + topicBonus);
+                add("comprar " + t + " en " + location, "Local", "Combinación geográfica y de compra.", 70 + topicBonus);
             }
         }
         // Skips an additional topic that matches the main topic once case and accents are ignored,
