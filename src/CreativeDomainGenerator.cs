@@ -159,7 +159,7 @@ public static class CreativeDomainGenerator
             var row = item.Row;
             var words = item.Words;
             var compact = string.Concat(words);
-            var neutral = string.Concat(words.Take(2));
+            var shortened = string.Concat(words.Take(2));
             var product = words[0];
 
             // Equilibrado runs every pattern group; any other style only runs its own group, and
@@ -169,7 +169,7 @@ public static class CreativeDomainGenerator
                 Add(compact, row, "Descriptivo", "Coincide con una búsqueda real simplificada", 5);
                 if (words.Length >= 2)
                 {
-                    Add(neutral, row, "Corto", "Versión abreviada de la keyword", 8);
+                    Add(shortened, row, "Corto", "Versión abreviada de la keyword", 8);
                     Add(string.Concat(words.Reverse()), row, "Descriptivo", "Invierte términos para explorar una alternativa", -1);
                 }
                 if (location.Length is >= 3 and <= 18)
