@@ -143,7 +143,7 @@ public static class PortfolioReport {
 /// year gives 9.99 + 29.00 = 38.99. Computed values are excluded from JSON so only the entered
 /// prices persist.
 /// </summary>
-public sealed class RegistrarQuote { public string Registrar { get; set; } = ""; public string Site { get; set; } = ""; public decimal FirstYear { get; set; } public decimal RenewalYear { get; set; } [JsonIgnore] public decimal ThreeYears => FirstYear + RenewalYear * 2; [JsonIgnore] public string ThreeYearsText => ThreeYears.ToString("N2",System.Globalization.CultureInfo.GetCultureInfo("es-ES"))+" €"; public string Notes { get; set; } = ""; public DateTime RecordedAt { get; set; } = DateTime.Now; }
+public sealed class RegistrarQuote { public string Registrar { get; set; } = ""; public string Site { get; set; } = ""; public decimal FirstYear { get; set; } public decimal RenewalYear { get; set; } [JsonIgnore] public decimal ThreeYears => FirstYear + RenewalYear * 2; [JsonIgnore] public string ThreeYearsText => ThreeYears.ToString("N2",CultureInfo.GetCultureInfo("es-ES"))+" €"; public string Notes { get; set; } = ""; public DateTime RecordedAt { get; set; } = DateTime.Now; }
 public sealed class PortfolioDomain {
     /// <summary>
     /// Unknown stage values are shown as stored, so older or hand-edited files still display.
